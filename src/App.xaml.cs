@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using NetFwTypeLib;
 using System.Reflection;
 using Squirrel;
-using Windows.UI.Notifications;
 using System.Drawing;
 using System.Xml.Serialization;
 using VoiceAutocadPC;

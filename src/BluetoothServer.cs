@@ -13,20 +13,9 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
 using VoiceAutocadPC;
 
-using Windows.Devices.Bluetooth;
-using Windows.Devices.Bluetooth.Background;
 using Windows.Devices.Bluetooth.Rfcomm;
-using Windows.Networking;
 using Windows.Networking.Sockets;
-using Windows.Storage;
 using Windows.Storage.Streams;
-using Windows.UI.Core;
-using Windows.UI.Xaml;
-using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Data;
-using Windows.UI.Xaml.Input;
-using Windows.UI.Xaml.Media;
-using Windows.UI.Xaml.Navigation;
 
 namespace VoiceAutocadPC
 {
