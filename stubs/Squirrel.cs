@@ -27,10 +27,7 @@ namespace Squirrel
         {
             foreach (string shortcut in ShortcutFiles(exeName, locations))
             {
-                if (!updateOnly || File.Exists(shortcut))
-                {
-                    File.WriteAllText(shortcut, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName));
-                }
+                File.WriteAllText(shortcut, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName));
             }
         }
 
@@ -61,19 +58,19 @@ namespace Squirrel
     public static class SquirrelAwareApp
     {
         public static void HandleEvents(
-            Action<Version> onInitialInstall = null,
-            Action<Version> onAppUpdate = null,
-            Action<Version> onAppObsoleted = null,
-            Action<Version> onAppUninstall = null,
-            Action onFirstRun = null)
+            Action<Version> onInitialInstall,
+            Action<Version> onAppUpdate,
+            Action<Version> onAppObsoleted,
+            Action<Version> onAppUninstall,
+            Action onFirstRun)
         {
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1 && args[1] == "--squirrel-firstrun")
             {
-                onFirstRun?.Invoke();
+                onFirstRun();
                 return;
             }
-            if (args.Length < 3)
+            if (args.Length < 3 || !args[1].StartsWith("--squirrel-"))
             {
                 return;
             }
@@ -81,16 +78,16 @@ namespace Squirrel
             switch (args[1])
             {
                 case "--squirrel-install":
-                    onInitialInstall?.Invoke(version);
+                    onInitialInstall(version);
                     break;
                 case "--squirrel-updated":
-                    onAppUpdate?.Invoke(version);
+                    onAppUpdate(version);
                     break;
                 case "--squirrel-obsolete":
-                    onAppObsoleted?.Invoke(version);
+                    onAppObsoleted(version);
                     break;
                 case "--squirrel-uninstall":
-                    onAppUninstall?.Invoke(version);
+                    onAppUninstall(version);
                     break;
             }
         }
