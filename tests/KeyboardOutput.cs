@@ -31,16 +31,6 @@ namespace VoiceAutocadPC.Tests
             lock (text) text.Append(value);
         }
 
-        public override void Write(char[] buffer, int index, int count)
-        {
-            lock (text) text.Append(buffer, index, count);
-        }
-
-        public override void Write(string value)
-        {
-            lock (text) text.Append(value);
-        }
-
         /// <summary>
         /// Waits until the lines have been written one after another, and returns all that was
         /// written.
