@@ -228,7 +228,10 @@ namespace VoiceAutocadPC
                     {
                         // A declined elevation prompt surfaces as Win32Exception; it is swallowed
                         // so the method still reaches the re-check below.
-                        Process.Start(proc).WaitForExit();
+                        using (Process process = Process.Start(proc))
+                        {
+                            process.WaitForExit();
+                        }
                     }
                     catch (Win32Exception)
                     {

@@ -3,7 +3,7 @@
  * Callback event. Listen creates the service provider, binds a StreamSocketListener to its service
  * id, adds an SDP attribute and starts advertising. The first incoming connection is taken in
  * OnConnectionReceived, which drops the listener so no second client is accepted.
- * ReceiveStringLoop then reads chunks, turns the text before the first '|' into a command for
+ * ReceiveStringLoop then reads chunks, turns each text that ends in '|' into a command for
  * Callback and starts the next read. Disconnect tears down socket, listener and provider. Callback
  * is raised without a null check, so a handler must be attached before Listen.
  */
@@ -42,6 +42,11 @@ namespace VoiceAutocadPC
         private RfcommServiceProvider rfcommProvider;
         private StreamSocketListener socketListener;
 
+        /// <summary>
+        /// Text received after the last '|', the start of a command that the next read completes.
+        /// </summary>
+        private string received;
+
         public BluetoothServer()
         {
         }
@@ -58,6 +63,7 @@ namespace VoiceAutocadPC
             try
             {
                 socket = args.Socket;
+                received = "";
                 Console.WriteLine("connection received");
 
                 Callback("", "Connected using Bluetooth");
@@ -104,14 +110,15 @@ namespace VoiceAutocadPC
                 // Set the SDP attributes and start advertising
                 InitializeServiceSdpAttributes(rfcommProvider);
                 try { 
-                    // true makes the radio discoverable; if advertising fails, the method returns
-                    // without reporting a status.
+                    // true makes the radio discoverable; if advertising fails, Disconnect releases
+                    // the listener and provider and reports why.
                     rfcommProvider.StartAdvertising(socketListener, true);
                     Console.WriteLine("StartAdvertising");
 
                     Callback("", "Waiting for connection");
-                } catch (Exception)
+                } catch (Exception e)
                 {
+                    Disconnect("Advertising failed: " + e.Message);
                     return;
                 }
             }
@@ -154,31 +161,39 @@ namespace VoiceAutocadPC
         {
 
             // Each read fills at most 256 bytes. With Partial, the read completes as soon as some
-            // data arrives, and the whole buffer is decoded, so unfilled bytes stay in the string
-            // as NUL characters.
+            // data arrives, and only the bytes read are decoded, after the text kept from before.
             byte[] receiveBuffer2 = new byte[256];
             try
             {
-                await inputStream.ReadAsync(receiveBuffer2.AsBuffer(), 256, InputStreamOptions.Partial);
-                string msg = Encoding.GetEncoding("ASCII").GetString(receiveBuffer2);
+                IBuffer chunk = await inputStream.ReadAsync(receiveBuffer2.AsBuffer(), 256, InputStreamOptions.Partial);
+                string msg = received + Encoding.GetEncoding("ASCII").GetString(receiveBuffer2, 0, (int)chunk.Length);
 
-                // For example, a chunk holding "LINE|" yields the command "LINE"; only the text
-                // before the first '|' in a read is used. A read without any '|', including one
-                // that returns no data, ends the connection.
+                // For example, "LINE|CIRCLE|" yields the commands "LINE" and "CIRCLE", and so do
+                // "LI" and "NE|CIRCLE|" read one after the other: the text after the last '|' is
+                // kept for the next read. A read that returns no data ends the connection.
                 if (msg != null && msg.Contains("|"))
                 {
                     string[] parts = msg.Split('|');
                     if (parts != null && parts.Length > 0)
                     {
-                        string command = parts[0];
-                        Console.WriteLine("Receive: " + command);
+                        for (int i = 0; i < parts.Length - 1; i++)
+                        {
+                            string command = parts[i];
+                            Console.WriteLine("Receive: " + command);
 
-                        Callback(command, "Command received via Bluetooth");
+                            Callback(command, "Command received via Bluetooth");
+                        }
+                        received = parts[parts.Length - 1];
 
                         // The next read is started by calling this method again, so the loop runs
-                        // as long as each chunk contains a separator.
+                        // until a read returns no data or fails.
                         ReceiveStringLoop(inputStream);
                     }
+                }
+                else if (chunk.Length > 0)
+                {
+                    received = msg;
+                    ReceiveStringLoop(inputStream);
                 }
                 else
                 {
@@ -212,8 +227,9 @@ namespace VoiceAutocadPC
 
         public void Disconnect(string str)
         {
-            // The status is always reported, even when nothing is left to close.
-            Callback("", "Bluetooth disconnected, press start button again to start listening..");
+            // The status, after the reason when there is one, is always reported, even when
+            // nothing is left to close.
+            Callback("", (str == "" ? "" : str + ". ") + "Bluetooth disconnected, press start button again to start listening..");
 
             // Each resource is released and set to null, so a second call skips it; the streams
             // are disposed before the socket itself.

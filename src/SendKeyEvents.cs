@@ -96,13 +96,21 @@ namespace VoiceAutocadPC
 
         private void ProcesCommands()
         {
-            while (command_queue.Count > 0)
+            bool more = true;
+            while (more)
             {
+                // The command stays queued while its keys are pressed, so keyPresses starts no
+                // second thread meanwhile.
                 lock (command_queue)
                 {
-                    keystext = command_queue.Dequeue();
+                    keystext = command_queue.Peek();
                 }
                 pressKeys(null, null);
+                lock (command_queue)
+                {
+                    command_queue.Dequeue();
+                    more = command_queue.Count > 0;
+                }
             }
         }
 
@@ -146,7 +154,7 @@ namespace VoiceAutocadPC
                         i++;
                     }
 
-                    if (i < 4)
+                    if (i < 5)
                     {
                         return;
                     }
@@ -219,9 +227,9 @@ namespace VoiceAutocadPC
                 }
                
             }
-            catch
+            catch (Exception ex)
             {
-                Console.WriteLine("Sending events exception: ");
+                Console.WriteLine("Sending events exception: " + ex);
             }
         }
 

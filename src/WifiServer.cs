@@ -36,9 +36,9 @@ namespace VoiceAutocadPC
                 string message = Encoding.ASCII.GetString(bytes);
                 Console.WriteLine("Received: " + message);
                 Callback(message, "Command received over Wifi");
-            } catch
+            } catch (Exception e)
             {
-                Console.WriteLine("Received: exception");
+                Console.WriteLine("Received: exception " + e);
             }
 
             ListenRecursively();

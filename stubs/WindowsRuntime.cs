@@ -24,6 +24,10 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
+        /// <summary>
+        /// The number of bytes the buffer holds; after a read, the number read.
+        /// </summary>
+        uint Length { get; }
     }
 
     internal class ArrayBuffer : IBuffer
@@ -33,7 +37,10 @@ namespace Windows.Storage.Streams
         public ArrayBuffer(byte[] data)
         {
             Data = data;
+            Length = (uint)data.Length;
         }
+
+        public uint Length { get; set; }
     }
 
     public enum InputStreamOptions
@@ -181,9 +188,9 @@ namespace Windows.Networking.Sockets
 
             public async Task<IBuffer> ReadAsync(IBuffer buffer, uint count, InputStreamOptions options)
             {
-                byte[] data = ((ArrayBuffer)buffer).Data;
-                await network.ReadAsync(data, 0, (int)Math.Min(count, (uint)data.Length));
-                return buffer;
+                ArrayBuffer filled = (ArrayBuffer)buffer;
+                filled.Length = (uint)await network.ReadAsync(filled.Data, 0, (int)Math.Min(count, (uint)filled.Data.Length));
+                return filled;
             }
 
             public async Task<uint> WriteAsync(IBuffer buffer)

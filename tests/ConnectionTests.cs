@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Windows.Devices.Bluetooth.Rfcomm;
 using Xunit;
 
@@ -52,7 +53,7 @@ namespace VoiceAutocadPC.Tests
         }
 
         [Fact]
-        public void BluetoothCommandsArePressedUntilAChunkWithoutSeparator()
+        public void BluetoothCommandsArePressedUntilThePhoneCloses()
         {
             using (var output = new KeyboardOutput())
             using (var phone = new TcpClient())
@@ -65,7 +66,9 @@ namespace VoiceAutocadPC.Tests
                 phone.Connect(IPAddress.Loopback, RfcommServiceProvider.Port);
                 Assert.Equal("Connected using Bluetooth", NextStatus());
                 NetworkStream stream = phone.GetStream();
-                stream.Write(Encoding.ASCII.GetBytes("Ctrl+Z|"), 0, 7);
+                stream.Write(Encoding.ASCII.GetBytes("Ctrl+"), 0, 5);
+                Thread.Sleep(200);
+                stream.Write(Encoding.ASCII.GetBytes("Z|"), 0, 2);
                 Assert.Equal("Command received via Bluetooth", NextStatus());
                 output.WaitFor("ModifiedKeyStroke CONTROL+VK_Z");
 
@@ -75,8 +78,8 @@ namespace VoiceAutocadPC.Tests
                 Assert.Equal(7, stream.Read(sent, 0, 7));
                 Assert.Equal("ABCDEFG", Encoding.ASCII.GetString(sent));
 
-                stream.Write(Encoding.ASCII.GetBytes("bye"), 0, 3);
-                Assert.Equal("Bluetooth disconnected, press start button again to start listening..", NextStatus());
+                phone.Close();
+                Assert.Equal("Lost bluetooth connection. Bluetooth disconnected, press start button again to start listening..", NextStatus());
             }
         }
     }

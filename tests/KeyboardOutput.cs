@@ -18,6 +18,11 @@ namespace VoiceAutocadPC.Tests
         private readonly StringBuilder text = new StringBuilder();
         private readonly TextWriter original = Console.Out;
 
+        /// <summary>
+        /// While reset, whatever writes to the console waits, as if it were still pressing keys.
+        /// </summary>
+        public readonly ManualResetEventSlim Open = new ManualResetEventSlim(true);
+
         public KeyboardOutput(string foregroundWindow = AutoCad)
         {
             Environment.SetEnvironmentVariable("FOREGROUND_WINDOW", foregroundWindow);
@@ -28,6 +33,7 @@ namespace VoiceAutocadPC.Tests
 
         public override void Write(char value)
         {
+            Open.Wait();
             lock (text) text.Append(value);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace VoiceAutocadPC.Tests
@@ -23,6 +24,23 @@ namespace VoiceAutocadPC.Tests
                 output.WaitFor("ModifiedKeyStroke CONTROL+VK_Z");
                 keys.keyPresses("line");
                 output.WaitFor("TextEntry LINE", "KeyPress RETURN");
+            }
+        }
+
+        [Fact]
+        public void ACommandThatArrivesWhileAnotherIsPressedWaitsForIt()
+        {
+            using (var output = new KeyboardOutput())
+            {
+                var keys = new SendKeyEvents();
+                output.Open.Reset();
+                keys.keyPresses("Esc");
+                Thread.Sleep(200);
+                keys.keyPresses("Enter");
+                Thread.Sleep(200);
+                output.Open.Set();
+                string written = output.WaitFor("KeyPress RETURN");
+                Assert.Contains("KeyPress ESCAPE", written);
             }
         }
 
