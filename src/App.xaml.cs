@@ -184,16 +184,16 @@ namespace VoiceAutocadPC
                 INetFwMgr netFwMgr = (INetFwMgr)Activator.CreateInstance(NetFwMgrType);
 
                 string assemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                object aleadyEnabled;
+                object alreadyEnabled;
                 object blockedByPolicy;
                 // Asks whether this executable may use UDP_PORT over IPv4 on any local address;
                 // both answers come back as boxed objects that may be null.
-                netFwMgr.IsPortAllowed(assemblyPath, NET_FW_IP_VERSION_.NET_FW_IP_VERSION_V4, UDP_PORT, null, NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP, out aleadyEnabled, out blockedByPolicy);
+                netFwMgr.IsPortAllowed(assemblyPath, NET_FW_IP_VERSION_.NET_FW_IP_VERSION_V4, UDP_PORT, null, NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP, out alreadyEnabled, out blockedByPolicy);
 
-                // True only when both outputs are present, aleadyEnabled is true and
+                // True only when both outputs are present, alreadyEnabled is true and
                 // blockedByPolicy is false; for example, allowed but blocked by policy gives
                 // false.
-                if (aleadyEnabled != null && (bool)aleadyEnabled && blockedByPolicy != null && !(bool)blockedByPolicy)
+                if (alreadyEnabled != null && (bool)alreadyEnabled && blockedByPolicy != null && !(bool)blockedByPolicy)
                 {
                     return true;
                 }

@@ -162,11 +162,11 @@ namespace VoiceAutocadPC
 
             // Each read fills at most 256 bytes. With Partial, the read completes as soon as some
             // data arrives, and only the bytes read are decoded, after the text kept from before.
-            byte[] receiveBuffer2 = new byte[256];
+            byte[] receiveBuffer = new byte[256];
             try
             {
-                IBuffer chunk = await inputStream.ReadAsync(receiveBuffer2.AsBuffer(), 256, InputStreamOptions.Partial);
-                string msg = received + Encoding.GetEncoding("ASCII").GetString(receiveBuffer2, 0, (int)chunk.Length);
+                IBuffer chunk = await inputStream.ReadAsync(receiveBuffer.AsBuffer(), 256, InputStreamOptions.Partial);
+                string msg = received + Encoding.GetEncoding("ASCII").GetString(receiveBuffer, 0, (int)chunk.Length);
 
                 // For example, "LINE|CIRCLE|" yields the commands "LINE" and "CIRCLE", and so do
                 // "LI" and "NE|CIRCLE|" read one after the other: the text after the last '|' is
@@ -199,7 +199,7 @@ namespace VoiceAutocadPC
                 {
                     Disconnect("Lost bluetooth connection");
                 }
-                receiveBuffer2 = null;
+                receiveBuffer = null;
 
             }
             catch (Exception ex)

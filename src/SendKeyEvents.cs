@@ -69,7 +69,7 @@ namespace VoiceAutocadPC
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        private bool IsInsideAudoCadCommand(string text)
+        private bool IsInsideAutoCadCommand(string text)
         {
             if (text.Contains("Opening Autocad"))
             {
@@ -89,12 +89,12 @@ namespace VoiceAutocadPC
             }
             if (isAdded)
             {
-                Thread thread = new Thread(new ThreadStart(ProcesCommands));
+                Thread thread = new Thread(new ThreadStart(ProcessCommands));
                 thread.Start();
             }
         }
 
-        private void ProcesCommands()
+        private void ProcessCommands()
         {
             bool more = true;
             while (more)
@@ -122,7 +122,7 @@ namespace VoiceAutocadPC
             }
 
             //Allowed commands Alt+A or Esc, even without an AutoCAD window
-            if(IsInsideAudoCadCommand(keystext))
+            if(IsInsideAutoCadCommand(keystext))
             {
                 if(!IsAutoCadWindowOpen() && !NonAutocadWindowKey.Any(keystext.Contains))
                 {
@@ -505,7 +505,7 @@ namespace VoiceAutocadPC
             for (int i = 2025; i > 2005; i--)
             {
                 string path = @"C:\Program Files\Autodesk\AutoCAD " + i + @"\acad.exe";
-                string path1 = @"C:\Program Files (x86)\Autodesk\AutoCAD " + i + @"\acad.exe";
+                string pathX86 = @"C:\Program Files (x86)\Autodesk\AutoCAD " + i + @"\acad.exe";
                 try
                 {
                     Process.Start(path);
@@ -517,13 +517,13 @@ namespace VoiceAutocadPC
                     Console.WriteLine("Exception for path " + path);
                     try
                     {
-                        Process.Start(path1);
-                        Console.WriteLine("Start Success with " + path1);
+                        Process.Start(pathX86);
+                        Console.WriteLine("Start Success with " + pathX86);
                         break;
                     }
                     catch
                     {
-                        Console.WriteLine("Exception for path " + path1);
+                        Console.WriteLine("Exception for path " + pathX86);
                         continue;
                     }
                 }
