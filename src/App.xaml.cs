@@ -28,8 +28,8 @@ namespace VoiceAutocadPC
     public partial class App : System.Windows.Application
     {
         /// <summary>
-        /// Port checked by CheckFirewall; the netsh rule added by UpdateFirewall is tied to the
-        /// program, not to this port.
+        /// Port WifiServer listens on and CheckFirewall checks; the netsh rule added by
+        /// UpdateFirewall is tied to the program, not to this port.
         /// </summary>
         public const int UDP_PORT = 12555;
         /// <summary>

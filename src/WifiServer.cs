@@ -10,7 +10,7 @@ namespace VoiceAutocadPC
         public delegate void CallbackStatusUpdate(string command, string status);
         public event CallbackStatusUpdate Callback;
 
-        private readonly UdpClient udp = new UdpClient(12555);
+        private readonly UdpClient udp = new UdpClient(App.UDP_PORT);
         private bool started;
         
         public void StartListening()
@@ -30,7 +30,7 @@ namespace VoiceAutocadPC
         {
             try
             {
-                IPEndPoint ip = new IPEndPoint(IPAddress.Any, 12555);
+                IPEndPoint ip = new IPEndPoint(IPAddress.Any, App.UDP_PORT);
                 byte[] bytes = udp.EndReceive(ar, ref ip);
 
                 string message = Encoding.ASCII.GetString(bytes);
