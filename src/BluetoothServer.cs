@@ -80,47 +80,44 @@ namespace VoiceAutocadPC
 
         public async void Listen()
         {
-            if (true)
+            try
             {
-                try
+                rfcommProvider = await RfcommServiceProvider.CreateAsync(RfcommServiceId.FromUuid(Guid.Parse("00001101-0000-1000-8000-00805F9B34FB")));
+            }
+            catch (Exception e)
+            {
+                // Only the device-not-available case is reported and ends quietly; any other
+                // failure is rethrown out of this async void method.
+                if (e.HResult == E_DEVICE_NOT_AVAILABLE)
                 {
-                    rfcommProvider = await RfcommServiceProvider.CreateAsync(RfcommServiceId.FromUuid(Guid.Parse("00001101-0000-1000-8000-00805F9B34FB")));
-                }
-                catch (Exception e)
-                {
-                    // Only the device-not-available case is reported and ends quietly; any other
-                    // failure is rethrown out of this async void method.
-                    if (e.HResult == E_DEVICE_NOT_AVAILABLE)
-                    {
-                        Callback("", "Error, Bluetooth might be turned off");
-                        return;
-                    }
-                    else
-                    {
-                        throw;
-                    }
-                }
-
-                // Create a listener for this service and start listening
-                socketListener = new StreamSocketListener();
-                socketListener.ConnectionReceived += OnConnectionReceived;
-                // Binding must come before StartAdvertising, which takes the bound listener.
-                await socketListener.BindServiceNameAsync(rfcommProvider.ServiceId.AsString(), SocketProtectionLevel.BluetoothEncryptionAllowNullAuthentication);
-
-                // Set the SDP attributes and start advertising
-                InitializeServiceSdpAttributes(rfcommProvider);
-                try { 
-                    // true makes the radio discoverable; if advertising fails, Disconnect releases
-                    // the listener and provider and reports why.
-                    rfcommProvider.StartAdvertising(socketListener, true);
-                    Console.WriteLine("StartAdvertising");
-
-                    Callback("", "Waiting for connection");
-                } catch (Exception e)
-                {
-                    Disconnect("Advertising failed: " + e.Message);
+                    Callback("", "Error, Bluetooth might be turned off");
                     return;
                 }
+                else
+                {
+                    throw;
+                }
+            }
+
+            // Create a listener for this service and start listening
+            socketListener = new StreamSocketListener();
+            socketListener.ConnectionReceived += OnConnectionReceived;
+            // Binding must come before StartAdvertising, which takes the bound listener.
+            await socketListener.BindServiceNameAsync(rfcommProvider.ServiceId.AsString(), SocketProtectionLevel.BluetoothEncryptionAllowNullAuthentication);
+
+            // Set the SDP attributes and start advertising
+            InitializeServiceSdpAttributes(rfcommProvider);
+            try { 
+                // true makes the radio discoverable; if advertising fails, Disconnect releases
+                // the listener and provider and reports why.
+                rfcommProvider.StartAdvertising(socketListener, true);
+                Console.WriteLine("StartAdvertising");
+
+                Callback("", "Waiting for connection");
+            } catch (Exception e)
+            {
+                Disconnect("Advertising failed: " + e.Message);
+                return;
             }
         }
 
